@@ -239,14 +239,10 @@ namespace GstreamerNET {
         }
 
         public static bool ek (Gstreamer.GStreamerEx* engine, int appsrcIdentifier, int channels, int samplesPerSec, int bitsPerSample) {
-            IntPtr appsrc = Element (engine, "audio" + Number (appsrcIdentifier));
+            IntPtr appsrc = AudioSource (engine, appsrcIdentifier, channels, samplesPerSec, bitsPerSample);
             if (appsrc == IntPtr.Zero) {
                 return false;
             }
-            string format = bitsPerSample == 8 ? "U8" : "S" + Number (bitsPerSample) + "LE";
-            IntPtr caps = gst_caps_from_string ("audio/x-raw,format=" + format + ",layout=interleaved,channels=" + Number (channels) + ",rate=" + Number (samplesPerSec));
-            gst_app_src_set_caps (appsrc, caps);
-            gst_mini_object_unref (caps);
             gst_object_unref (appsrc);
             return true;
         }
@@ -255,10 +251,10 @@ namespace GstreamerNET {
         /// The delay serves the Windows engine's capture timing: kept out here.
         /// </summary>
         public static bool ej (Gstreamer.GStreamerEx* engine, byte* buffer, int lenght, int appsrcIdentifier, int delay, int channels, int samplesPerSec, int bitsPerSample) {
-            if (!ek (engine, appsrcIdentifier, channels, samplesPerSec, bitsPerSample)) {
+            IntPtr appsrc = AudioSource (engine, appsrcIdentifier, channels, samplesPerSec, bitsPerSample);
+            if (appsrc == IntPtr.Zero) {
                 return false;
             }
-            IntPtr appsrc = Element (engine, "audio" + Number (appsrcIdentifier));
             int flow = gst_app_src_push_buffer (appsrc, gst_buffer_new_memdup (buffer, (UIntPtr)lenght));
             gst_object_unref (appsrc);
             return flow == 0;
@@ -329,6 +325,21 @@ namespace GstreamerNET {
                 }
             }
             return pipeline;
+        }
+
+        /// <summary>
+        /// The appsrc audio&lt;appsrcIdentifier&gt; with its caps set to that raw audio format (a
+        /// reference to release), or zero when the pipeline has none.
+        /// </summary>
+        private static IntPtr AudioSource (Gstreamer.GStreamerEx* engine, int appsrcIdentifier, int channels, int samplesPerSec, int bitsPerSample) {
+            IntPtr appsrc = Element (engine, "audio" + Number (appsrcIdentifier));
+            if (appsrc != IntPtr.Zero) {
+                string format = bitsPerSample == 8 ? "U8" : "S" + Number (bitsPerSample) + "LE";
+                IntPtr caps = gst_caps_from_string ("audio/x-raw,format=" + format + ",layout=interleaved,channels=" + Number (channels) + ",rate=" + Number (samplesPerSec));
+                gst_app_src_set_caps (appsrc, caps);
+                gst_mini_object_unref (caps);
+            }
+            return appsrc;
         }
 
         private static bool SetState (Gstreamer.GStreamerEx* engine, int state) {
