@@ -104,5 +104,20 @@ namespace Tests
             Assert.Equal(-1, Length("never"));
             engine.Dispose();
         }
+
+        [Fact]
+        public void ADriverCallWaitsForAReleaseRunningOnAnotherThread()
+        {
+            var engine = NewEngine();
+            Assert.True(engine.SetupPipeline("fakesrc ! fakesink"));
+            // Held here as Dispose holds it while it frees the native object.
+            engine.m_mutexStartStopPipeline.WaitOne();
+            var call = new Thread(() => engine.AddDriverUser("driver", false));
+            call.Start();
+            Assert.False(call.Join(300));
+            engine.Dispose();
+            engine.m_mutexStartStopPipeline.ReleaseMutex();
+            Assert.True(call.Join(5000));
+        }
     }
 }

@@ -6,7 +6,8 @@ namespace GstreamerNET {
     /// <summary>
     /// Managed owner of one native engine instance. Calls that set up, test, launch, stop, play or
     /// pause a pipeline, plus overlay, pointer and watchdog changes, run under
-    /// m_mutexStartStopPipeline. Driver, undock, audio, H.264 and volume calls do not take it.
+    /// m_mutexStartStopPipeline. Driver, undock, audio, H.264 and volume calls take it too, so that
+    /// no call reaches the native object while Dispose releases it.
     /// </summary>
     public class GStreamerNET : IDisposable {
         /// <summary>
@@ -64,6 +65,13 @@ namespace GstreamerNET {
                     if (!constructed) {
                         Module1.delete ((void*)ptr);
                     }
+                    Marshal.FreeHGlobal (installRegKeyHandle);
+                    Marshal.FreeHGlobal (subFolderHandle);
+                    Marshal.FreeHGlobal (cryptoKeyHandle);
+                    Marshal.FreeHGlobal (cryptoNonceHandle);
+                    Marshal.FreeHGlobal (pipelineTypeHandle);
+                    Marshal.FreeHGlobal (startSessionHandle);
+                    Marshal.FreeHGlobal (namedPipeHandle);
                 }
                 // The handle is stored only after construction has finished, so no other member
                 // can observe a half-built native object.
@@ -110,6 +118,13 @@ namespace GstreamerNET {
                     if (!constructed) {
                         Module1.delete ((void*)ptr);
                     }
+                    Marshal.FreeHGlobal (installRegKeyHandle);
+                    Marshal.FreeHGlobal (subFolderHandle);
+                    Marshal.FreeHGlobal (cryptoKeyHandle);
+                    Marshal.FreeHGlobal (cryptoNonceHandle);
+                    Marshal.FreeHGlobal (pipelineTypeHandle);
+                    Marshal.FreeHGlobal (startSessionHandle);
+                    Marshal.FreeHGlobal (namedPipeHandle);
                 }
                 this.m_gstreamer = instance;
                 GC.KeepAlive (this);
@@ -152,6 +167,13 @@ namespace GstreamerNET {
                     if (!constructed) {
                         Module1.delete ((void*)ptr);
                     }
+                    Marshal.FreeHGlobal (installRegKeyHandle);
+                    Marshal.FreeHGlobal (subFolderHandle);
+                    Marshal.FreeHGlobal (cryptoKeyHandle);
+                    Marshal.FreeHGlobal (cryptoNonceHandle);
+                    Marshal.FreeHGlobal (pipelineTypeHandle);
+                    Marshal.FreeHGlobal (startSessionHandle);
+                    Marshal.FreeHGlobal (namedPipeHandle);
                 }
                 this.m_gstreamer = instance;
                 GC.KeepAlive (this);
@@ -163,8 +185,8 @@ namespace GstreamerNET {
         /// </summary>
         private unsafe void ReleaseNativeInstance () {
             checked {
-                // Release takes the same mutex as start, stop and setup, so the native object
-                // cannot be torn down while one of those calls is running on another thread.
+                // Release takes the same mutex as every other call, so the native object cannot be
+                // torn down while one of those calls is running on another thread.
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
@@ -196,6 +218,7 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     result = Module1.ex (gstreamer, pipelinePtr);
                 }
+                Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
@@ -217,6 +240,7 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     result = Module1.ex (gstreamer, pipelinePtr, windowId);
                 }
+                Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
@@ -238,6 +262,8 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     result = Module1.ex (gstreamer, pipelinePtr, windowId, cameraNamePtr);
                 }
+                Marshal.FreeHGlobal (pipelineHandle);
+                Marshal.FreeHGlobal (cameraNameHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
@@ -259,6 +285,8 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     result = Module1.ex (gstreamer, pipelinePtr, windowId, port, basetime, hubIPPtr);
                 }
+                Marshal.FreeHGlobal (pipelineHandle);
+                Marshal.FreeHGlobal (hubIPHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
@@ -282,6 +310,9 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     result = Module1.ex (gstreamer, pipelinePtr, windowId, cameraNamePtr, port, basetime, hubIPPtr);
                 }
+                Marshal.FreeHGlobal (pipelineHandle);
+                Marshal.FreeHGlobal (hubIPHandle);
+                Marshal.FreeHGlobal (cameraNameHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
@@ -299,6 +330,7 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     result = Module1.ew (gstreamer, pipelinePtr);
                 }
+                Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
@@ -318,6 +350,7 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     result = Module1.ew (gstreamer, pipelinePtr, windowId);
                 }
+                Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
@@ -362,6 +395,8 @@ namespace GstreamerNET {
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
                     IntPtr presenterNameHandle = Marshal.StringToHGlobalAnsi (presenterNameText);
                     result = Module1.et (this.m_gstreamer, filenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY);
+                    Marshal.FreeHGlobal (filenameHandle);
+                    Marshal.FreeHGlobal (presenterNameHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -394,6 +429,8 @@ namespace GstreamerNET {
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
                     IntPtr presenterNameHandle = Marshal.StringToHGlobalAnsi (presenterNameText);
                     result = Module1.es (this.m_gstreamer, filenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY);
+                    Marshal.FreeHGlobal (filenameHandle);
+                    Marshal.FreeHGlobal (presenterNameHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -456,6 +493,7 @@ namespace GstreamerNET {
                     IntPtr filenameHandle = Marshal.StringToHGlobalAnsi (filename);
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
                     Module1.eq (this.m_gstreamer, filenamePtr, width, height);
+                    Marshal.FreeHGlobal (filenameHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -471,6 +509,9 @@ namespace GstreamerNET {
                     IntPtr presenterNameHandle = Marshal.StringToHGlobalAnsi (presenterNameText);
                     IntPtr textBackgroundHandle = Marshal.StringToHGlobalAnsi (textBackgroundFilename);
                     Module1.ep (this.m_gstreamer, logoFilenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY, (sbyte*)((void*)textBackgroundHandle));
+                    Marshal.FreeHGlobal (logoFilenameHandle);
+                    Marshal.FreeHGlobal (presenterNameHandle);
+                    Marshal.FreeHGlobal (textBackgroundHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -493,44 +534,53 @@ namespace GstreamerNET {
         }
 
         /// <summary>
-        /// Runs without the pipeline mutex, so it can overlap a pipeline start, stop or release on
-        /// another thread.
+        /// Runs under the pipeline mutex, so it waits while a pipeline start, stop or release runs
+        /// on another thread.
         /// </summary>
         public unsafe void AddDriverUser (string driverNamedPipe, [MarshalAs (UnmanagedType.U1)] bool isKernelDriver) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 if (this.m_gstreamer != null) {
                     IntPtr namedPipeHandle = Marshal.StringToHGlobalAnsi (driverNamedPipe);
                     sbyte* namedPipePtr = (sbyte*)((void*)namedPipeHandle);
                     Module1.en (this.m_gstreamer, namedPipePtr, isKernelDriver);
+                    Marshal.FreeHGlobal (namedPipeHandle);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
             }
         }
 
         /// <summary>
-        /// Runs without the pipeline mutex, like AddDriverUser.
+        /// Runs under the pipeline mutex, like AddDriverUser.
         /// </summary>
         public unsafe void RemoveDriverUser (string driverNamedPipe) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 if (this.m_gstreamer != null) {
                     IntPtr namedPipeHandle = Marshal.StringToHGlobalAnsi (driverNamedPipe);
                     sbyte* namedPipePtr = (sbyte*)((void*)namedPipeHandle);
                     Module1.em (this.m_gstreamer, namedPipePtr);
+                    Marshal.FreeHGlobal (namedPipeHandle);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
             }
         }
 
         /// <summary>
-        /// Runs without the pipeline mutex.
+        /// Runs under the pipeline mutex.
         /// </summary>
         public unsafe void SetUndockOverlay (string filename) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 if (this.m_gstreamer != null) {
                     IntPtr filenameHandle = Marshal.StringToHGlobalAnsi (filename);
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
                     Module1.el (this.m_gstreamer, filenamePtr);
+                    Marshal.FreeHGlobal (filenameHandle);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
             }
         }
@@ -538,11 +588,13 @@ namespace GstreamerNET {
         [return: MarshalAs (UnmanagedType.U1)]
         public unsafe bool SetAudioCaps (int appsrcIdentifier, int channels, int samplesPerSec, int bitsPerSample) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 bool result = false;
                 if (gstreamer != null) {
                     result = Module1.ek (gstreamer, appsrcIdentifier, channels, samplesPerSec, bitsPerSample);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
             }
@@ -551,25 +603,29 @@ namespace GstreamerNET {
         [return: MarshalAs (UnmanagedType.U1)]
         public unsafe bool PushAudioBuffer (byte* buffer, int lenght, int appsrcIdentifier, int delay, int channels, int samplesPerSec, int bitsPerSample) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 bool result = false;
                 if (gstreamer != null) {
                     result = Module1.ej (gstreamer, buffer, lenght, appsrcIdentifier, delay, channels, samplesPerSec, bitsPerSample);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
                 return result;
             }
         }
 
         /// <summary>
-        /// Runs without the mutex and does nothing when there is no instance.
+        /// Runs under the mutex and does nothing when there is no instance.
         /// </summary>
         public unsafe void ExposeSink () {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
                     Module1.eh (gstreamer);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
             }
         }
@@ -580,10 +636,12 @@ namespace GstreamerNET {
         /// </summary>
         public unsafe void PushH264Buffer (byte* buffer, int bufferSize, long hnsBufferTime, long hnsBufferDuration, [MarshalAs (UnmanagedType.U1)] bool keyFrame, int maxQueuedBytes) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
                     Module1.eg (gstreamer, buffer, bufferSize, hnsBufferTime, hnsBufferDuration, keyFrame, maxQueuedBytes);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
             }
         }
@@ -593,10 +651,12 @@ namespace GstreamerNET {
         /// </summary>
         public unsafe void SetSpeakersVolume (int volume) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
                     Module1.ef (gstreamer, volume);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
             }
         }
@@ -606,10 +666,12 @@ namespace GstreamerNET {
         /// </summary>
         public unsafe void SetMicrophoneVolume (int volume) {
             checked {
+                this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
                     Module1.ee (gstreamer, volume);
                 }
+                this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
             }
         }

@@ -35,7 +35,7 @@ Application.SetCompatibleTextRenderingDefault(false);
 		try {
 			RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 			if (key != null) {
-				key.DeleteValue(Application.ExecutablePath);
+				key.DeleteValue(Application.ExecutablePath, false);
 				key.Close();
 			}
 		} catch { }
