@@ -18,7 +18,7 @@ namespace Tests
         {
             var output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             string root = output.Parent.Parent.Parent.Parent.FullName;
-            return Path.Combine(root, "003_ApplicationDriversInstallerNameS", "bin", output.Parent.Name, output.Name, "ApplicationDriversInstaller.exe");
+            return Path.Combine(root, "ApplicationDriversInstallerNameSpace", "bin", output.Parent.Name, output.Name, "ApplicationDriversInstaller.exe");
         }
 
         private static bool HasRunValue(string name)
