@@ -44,26 +44,26 @@ namespace GstreamerNET {
                 IntPtr namedPipeHandle = Marshal.StringToHGlobalAnsi (communicationNamedPipe);
                 sbyte* namedPipePtr = (sbyte*)((void*)namedPipeHandle);
                 // The native object is allocated as a raw block of 1028 bytes and then handed to
-                // Module1.ez, so this size and that call must stay in step.
-                Gstreamer.GStreamerEx* ptr = (Gstreamer.GStreamerEx*)Module1.@new (1028u);
+                // NativeEngine.Construct, so this size and that call must stay in step.
+                Gstreamer.GStreamerEx* ptr = (Gstreamer.GStreamerEx*)NativeEngine.@new (1028u);
                 Gstreamer.GStreamerEx* instance;
                 bool constructed = false;
                 try {
                     // A null block is not an error here; the wrapper is left with a null handle,
                     // and every later method then returns false or does nothing.
                     if (ptr != null) {
-                        instance = Module1.ez (ptr, installRegKeyPtr, regKeyCurrentUser, subFolderPtr, cryptoKeyPtr, cryptoNoncePtr, pipelineTypePtr, startSessionPtr, namedPipePtr);
+                        instance = NativeEngine.Construct (ptr, installRegKeyPtr, regKeyCurrentUser, subFolderPtr, cryptoKeyPtr, cryptoNoncePtr, pipelineTypePtr, startSessionPtr, namedPipePtr);
                         constructed = true;
                     } else {
                         instance = (Gstreamer.GStreamerEx*)0;
                         constructed = true;
                     }
                 } finally {
-                    // The flag is set only after Module1.ez returns normally; if it throws, the
-                    // raw block is handed back to Module1.delete before the exception leaves the
-                    // constructor.
+                    // The flag is set only after NativeEngine.Construct returns normally; if it
+                    // throws, the raw block is handed back to NativeEngine.delete before the
+                    // exception leaves the constructor.
                     if (!constructed) {
-                        Module1.delete ((void*)ptr);
+                        NativeEngine.delete ((void*)ptr);
                     }
                     Marshal.FreeHGlobal (installRegKeyHandle);
                     Marshal.FreeHGlobal (subFolderHandle);
@@ -103,12 +103,12 @@ namespace GstreamerNET {
                 sbyte* startSessionPtr = (sbyte*)((void*)startSessionHandle);
                 IntPtr namedPipeHandle = Marshal.StringToHGlobalAnsi (communicationNamedPipe);
                 sbyte* namedPipePtr = (sbyte*)((void*)namedPipeHandle);
-                Gstreamer.GStreamerEx* ptr = (Gstreamer.GStreamerEx*)Module1.@new (1028u);
+                Gstreamer.GStreamerEx* ptr = (Gstreamer.GStreamerEx*)NativeEngine.@new (1028u);
                 Gstreamer.GStreamerEx* instance;
                 bool constructed = false;
                 try {
                     if (ptr != null) {
-                        instance = Module1.ez (ptr, installRegKeyPtr, regKeyCurrentUser, subFolderPtr, cryptoKeyPtr, cryptoNoncePtr, width, height, framerate, pipelineTypePtr, startSessionPtr, namedPipePtr);
+                        instance = NativeEngine.Construct (ptr, installRegKeyPtr, regKeyCurrentUser, subFolderPtr, cryptoKeyPtr, cryptoNoncePtr, width, height, framerate, pipelineTypePtr, startSessionPtr, namedPipePtr);
                         constructed = true;
                     } else {
                         instance = (Gstreamer.GStreamerEx*)0;
@@ -116,7 +116,7 @@ namespace GstreamerNET {
                     }
                 } finally {
                     if (!constructed) {
-                        Module1.delete ((void*)ptr);
+                        NativeEngine.delete ((void*)ptr);
                     }
                     Marshal.FreeHGlobal (installRegKeyHandle);
                     Marshal.FreeHGlobal (subFolderHandle);
@@ -152,12 +152,12 @@ namespace GstreamerNET {
                 sbyte* startSessionPtr = (sbyte*)((void*)startSessionHandle);
                 IntPtr namedPipeHandle = Marshal.StringToHGlobalAnsi (communicationNamedPipe);
                 sbyte* namedPipePtr = (sbyte*)((void*)namedPipeHandle);
-                Gstreamer.GStreamerEx* ptr = (Gstreamer.GStreamerEx*)Module1.@new (1028u);
+                Gstreamer.GStreamerEx* ptr = (Gstreamer.GStreamerEx*)NativeEngine.@new (1028u);
                 Gstreamer.GStreamerEx* instance;
                 bool constructed = false;
                 try {
                     if (ptr != null) {
-                        instance = Module1.ez (ptr, installRegKeyPtr, regKeyCurrentUser, subFolderPtr, cryptoKeyPtr, cryptoNoncePtr, width, height, framerate, pipelineTypePtr, startSessionPtr, namedPipePtr, screenIndex);
+                        instance = NativeEngine.Construct (ptr, installRegKeyPtr, regKeyCurrentUser, subFolderPtr, cryptoKeyPtr, cryptoNoncePtr, width, height, framerate, pipelineTypePtr, startSessionPtr, namedPipePtr, screenIndex);
                         constructed = true;
                     } else {
                         instance = (Gstreamer.GStreamerEx*)0;
@@ -165,7 +165,7 @@ namespace GstreamerNET {
                     }
                 } finally {
                     if (!constructed) {
-                        Module1.delete ((void*)ptr);
+                        NativeEngine.delete ((void*)ptr);
                     }
                     Marshal.FreeHGlobal (installRegKeyHandle);
                     Marshal.FreeHGlobal (subFolderHandle);
@@ -190,10 +190,10 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    // Module1.ey runs on the live handle before Module1.delete returns its memory;
-                    // this order must be kept.
-                    Module1.ey (gstreamer);
-                    Module1.delete ((void*)gstreamer);
+                    // NativeEngine.Destruct runs on the live handle before NativeEngine.delete
+                    // returns its memory; this order must be kept.
+                    NativeEngine.Destruct (gstreamer);
+                    NativeEngine.delete ((void*)gstreamer);
                 }
                 // The handle is cleared while the mutex is still held, so a second Dispose, or any
                 // later locked call, sees null and skips the native call.
@@ -216,7 +216,7 @@ namespace GstreamerNET {
                 bool result = false;
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    result = Module1.ex (gstreamer, pipelinePtr);
+                    result = NativeEngine.SetupPipeline (gstreamer, pipelinePtr);
                 }
                 Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -238,7 +238,7 @@ namespace GstreamerNET {
                 bool result = false;
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    result = Module1.ex (gstreamer, pipelinePtr, windowId);
+                    result = NativeEngine.SetupPipeline (gstreamer, pipelinePtr, windowId);
                 }
                 Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -260,7 +260,7 @@ namespace GstreamerNET {
                 bool result = false;
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    result = Module1.ex (gstreamer, pipelinePtr, windowId, cameraNamePtr);
+                    result = NativeEngine.SetupPipeline (gstreamer, pipelinePtr, windowId, cameraNamePtr);
                 }
                 Marshal.FreeHGlobal (pipelineHandle);
                 Marshal.FreeHGlobal (cameraNameHandle);
@@ -283,7 +283,7 @@ namespace GstreamerNET {
                 bool result = false;
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    result = Module1.ex (gstreamer, pipelinePtr, windowId, port, basetime, hubIPPtr);
+                    result = NativeEngine.SetupPipeline (gstreamer, pipelinePtr, windowId, port, basetime, hubIPPtr);
                 }
                 Marshal.FreeHGlobal (pipelineHandle);
                 Marshal.FreeHGlobal (hubIPHandle);
@@ -308,7 +308,7 @@ namespace GstreamerNET {
                 bool result = false;
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    result = Module1.ex (gstreamer, pipelinePtr, windowId, cameraNamePtr, port, basetime, hubIPPtr);
+                    result = NativeEngine.SetupPipeline (gstreamer, pipelinePtr, windowId, cameraNamePtr, port, basetime, hubIPPtr);
                 }
                 Marshal.FreeHGlobal (pipelineHandle);
                 Marshal.FreeHGlobal (hubIPHandle);
@@ -328,7 +328,7 @@ namespace GstreamerNET {
                 bool result = false;
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    result = Module1.ew (gstreamer, pipelinePtr);
+                    result = NativeEngine.TestPipeline (gstreamer, pipelinePtr);
                 }
                 Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -348,7 +348,7 @@ namespace GstreamerNET {
                 bool result = false;
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    result = Module1.ew (gstreamer, pipelinePtr, windowId);
+                    result = NativeEngine.TestPipeline (gstreamer, pipelinePtr, windowId);
                 }
                 Marshal.FreeHGlobal (pipelineHandle);
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -362,7 +362,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.ev (gstreamer);
+                    NativeEngine.LaunchPipeline (gstreamer);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -374,7 +374,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.eu (gstreamer);
+                    NativeEngine.StopPipeline (gstreamer);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -394,7 +394,7 @@ namespace GstreamerNET {
                     IntPtr filenameHandle = Marshal.StringToHGlobalAnsi (filename);
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
                     IntPtr presenterNameHandle = Marshal.StringToHGlobalAnsi (presenterNameText);
-                    result = Module1.et (this.m_gstreamer, filenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY);
+                    result = NativeEngine.PlayPipeline (this.m_gstreamer, filenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY);
                     Marshal.FreeHGlobal (filenameHandle);
                     Marshal.FreeHGlobal (presenterNameHandle);
                 }
@@ -411,7 +411,7 @@ namespace GstreamerNET {
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 bool result = false;
                 if (gstreamer != null) {
-                    result = Module1.et (gstreamer, isPresentationPipeline);
+                    result = NativeEngine.PlayPipeline (gstreamer, isPresentationPipeline);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -428,7 +428,7 @@ namespace GstreamerNET {
                     IntPtr filenameHandle = Marshal.StringToHGlobalAnsi (filename);
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
                     IntPtr presenterNameHandle = Marshal.StringToHGlobalAnsi (presenterNameText);
-                    result = Module1.es (this.m_gstreamer, filenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY);
+                    result = NativeEngine.PausePipeline (this.m_gstreamer, filenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY);
                     Marshal.FreeHGlobal (filenameHandle);
                     Marshal.FreeHGlobal (presenterNameHandle);
                 }
@@ -447,7 +447,7 @@ namespace GstreamerNET {
                 if (gstreamer != null) {
                     // This overload always passes false for isPausingToRestartEncoder; use the
                     // three-argument overload to pass true.
-                    result = Module1.es (gstreamer, isPresentationPipeline, false);
+                    result = NativeEngine.PausePipeline (gstreamer, isPresentationPipeline, false);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -462,7 +462,7 @@ namespace GstreamerNET {
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 bool result = false;
                 if (gstreamer != null) {
-                    result = Module1.es (gstreamer, isPresentationPipeline, isPausingToRestartEncoder);
+                    result = NativeEngine.PausePipeline (gstreamer, isPresentationPipeline, isPausingToRestartEncoder);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -479,7 +479,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.er (gstreamer, x, y);
+                    NativeEngine.SetPointerPosition (gstreamer, x, y);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -492,7 +492,7 @@ namespace GstreamerNET {
                 if (this.m_gstreamer != null) {
                     IntPtr filenameHandle = Marshal.StringToHGlobalAnsi (filename);
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
-                    Module1.eq (this.m_gstreamer, filenamePtr, width, height);
+                    NativeEngine.SetPointerOverlay (this.m_gstreamer, filenamePtr, width, height);
                     Marshal.FreeHGlobal (filenameHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -508,7 +508,7 @@ namespace GstreamerNET {
                     sbyte* logoFilenamePtr = (sbyte*)((void*)logoFilenameHandle);
                     IntPtr presenterNameHandle = Marshal.StringToHGlobalAnsi (presenterNameText);
                     IntPtr textBackgroundHandle = Marshal.StringToHGlobalAnsi (textBackgroundFilename);
-                    Module1.ep (this.m_gstreamer, logoFilenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY, (sbyte*)((void*)textBackgroundHandle));
+                    NativeEngine.SetOSDInfoOverlay (this.m_gstreamer, logoFilenamePtr, logoLocationX, logoLocationY, (sbyte*)((void*)presenterNameHandle), textDeltaX, textDeltaY, (sbyte*)((void*)textBackgroundHandle));
                     Marshal.FreeHGlobal (logoFilenameHandle);
                     Marshal.FreeHGlobal (presenterNameHandle);
                     Marshal.FreeHGlobal (textBackgroundHandle);
@@ -526,7 +526,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.eo (gstreamer, seconds);
+                    NativeEngine.SetWatchdogTimeout (gstreamer, seconds);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -543,7 +543,7 @@ namespace GstreamerNET {
                 if (this.m_gstreamer != null) {
                     IntPtr namedPipeHandle = Marshal.StringToHGlobalAnsi (driverNamedPipe);
                     sbyte* namedPipePtr = (sbyte*)((void*)namedPipeHandle);
-                    Module1.en (this.m_gstreamer, namedPipePtr, isKernelDriver);
+                    NativeEngine.AddDriverUser (this.m_gstreamer, namedPipePtr, isKernelDriver);
                     Marshal.FreeHGlobal (namedPipeHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -560,7 +560,7 @@ namespace GstreamerNET {
                 if (this.m_gstreamer != null) {
                     IntPtr namedPipeHandle = Marshal.StringToHGlobalAnsi (driverNamedPipe);
                     sbyte* namedPipePtr = (sbyte*)((void*)namedPipeHandle);
-                    Module1.em (this.m_gstreamer, namedPipePtr);
+                    NativeEngine.RemoveDriverUser (this.m_gstreamer, namedPipePtr);
                     Marshal.FreeHGlobal (namedPipeHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -577,7 +577,7 @@ namespace GstreamerNET {
                 if (this.m_gstreamer != null) {
                     IntPtr filenameHandle = Marshal.StringToHGlobalAnsi (filename);
                     sbyte* filenamePtr = (sbyte*)((void*)filenameHandle);
-                    Module1.el (this.m_gstreamer, filenamePtr);
+                    NativeEngine.SetUndockOverlay (this.m_gstreamer, filenamePtr);
                     Marshal.FreeHGlobal (filenameHandle);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
@@ -592,7 +592,7 @@ namespace GstreamerNET {
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 bool result = false;
                 if (gstreamer != null) {
-                    result = Module1.ek (gstreamer, appsrcIdentifier, channels, samplesPerSec, bitsPerSample);
+                    result = NativeEngine.SetAudioCaps (gstreamer, appsrcIdentifier, channels, samplesPerSec, bitsPerSample);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -607,7 +607,7 @@ namespace GstreamerNET {
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 bool result = false;
                 if (gstreamer != null) {
-                    result = Module1.ej (gstreamer, buffer, lenght, appsrcIdentifier, delay, channels, samplesPerSec, bitsPerSample);
+                    result = NativeEngine.PushAudioBuffer (gstreamer, buffer, lenght, appsrcIdentifier, delay, channels, samplesPerSec, bitsPerSample);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -623,7 +623,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.eh (gstreamer);
+                    NativeEngine.ExposeSink (gstreamer);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -639,7 +639,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.eg (gstreamer, buffer, bufferSize, hnsBufferTime, hnsBufferDuration, keyFrame, maxQueuedBytes);
+                    NativeEngine.PushH264Buffer (gstreamer, buffer, bufferSize, hnsBufferTime, hnsBufferDuration, keyFrame, maxQueuedBytes);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -654,7 +654,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.ef (gstreamer, volume);
+                    NativeEngine.SetSpeakersVolume (gstreamer, volume);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);
@@ -669,7 +669,7 @@ namespace GstreamerNET {
                 this.m_mutexStartStopPipeline.WaitOne ();
                 Gstreamer.GStreamerEx* gstreamer = this.m_gstreamer;
                 if (gstreamer != null) {
-                    Module1.ee (gstreamer, volume);
+                    NativeEngine.SetMicrophoneVolume (gstreamer, volume);
                 }
                 this.m_mutexStartStopPipeline.ReleaseMutex ();
                 GC.KeepAlive (this);

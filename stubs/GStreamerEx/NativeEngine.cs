@@ -1,5 +1,5 @@
-// Stand-in for the engine's native half (Gstreamer.GStreamerEx and the Module1 functions that
-// GStreamerNET calls), which can't be had here. It is compiled into GstreamerNET.dll and hands the
+// Stand-in for the engine's native half (Gstreamer.GStreamerEx and the NativeEngine functions
+// that GStreamerNET calls), which can't be had here. It is compiled into GstreamerNET.dll and hands the
 // pipeline work on to Debian's GStreamer 1.0. The Windows engine's screen capture, logs,
 // encryption, camera and display drivers are not rebuilt: their settings are taken and kept out,
 // as each member says.
@@ -21,7 +21,7 @@ namespace Gstreamer {
 }
 
 namespace GstreamerNET {
-    internal static unsafe class Module1 {
+    internal static unsafe class NativeEngine {
         private const string Gst = "libgstreamer-1.0.so.0";
         private const string GstVideo = "libgstvideo-1.0.so.0";
         private const string GstApp = "libgstapp-1.0.so.0";
@@ -89,7 +89,7 @@ namespace GstreamerNET {
         /// folder, crypto key and nonce, pipeline type, session time and named pipe serve the
         /// Windows engine's capture, logs and encryption, which this stand-in does not rebuild.
         /// </summary>
-        public static Gstreamer.GStreamerEx* ez (Gstreamer.GStreamerEx* engine, sbyte* installRegKey, bool regKeyCurrentUser, sbyte* subFolderAppDataPath, sbyte* cryptoKey, sbyte* cryptoNonce, sbyte* pipelineType, sbyte* startSessionDatetime, sbyte* communicationNamedPipe) {
+        public static Gstreamer.GStreamerEx* Construct (Gstreamer.GStreamerEx* engine, sbyte* installRegKey, bool regKeyCurrentUser, sbyte* subFolderAppDataPath, sbyte* cryptoKey, sbyte* cryptoNonce, sbyte* pipelineType, sbyte* startSessionDatetime, sbyte* communicationNamedPipe) {
             gst_init (IntPtr.Zero, IntPtr.Zero);
             *engine = default (Gstreamer.GStreamerEx);
             return engine;
@@ -98,18 +98,18 @@ namespace GstreamerNET {
         /// <summary>
         /// Width, height and frame rate size the Windows engine's screen capture: kept out here.
         /// </summary>
-        public static Gstreamer.GStreamerEx* ez (Gstreamer.GStreamerEx* engine, sbyte* installRegKey, bool regKeyCurrentUser, sbyte* subFolderAppDataPath, sbyte* cryptoKey, sbyte* cryptoNonce, int width, int height, int framerate, sbyte* pipelineType, sbyte* startSessionDatetime, sbyte* communicationNamedPipe) {
-            return ez (engine, installRegKey, regKeyCurrentUser, subFolderAppDataPath, cryptoKey, cryptoNonce, pipelineType, startSessionDatetime, communicationNamedPipe);
+        public static Gstreamer.GStreamerEx* Construct (Gstreamer.GStreamerEx* engine, sbyte* installRegKey, bool regKeyCurrentUser, sbyte* subFolderAppDataPath, sbyte* cryptoKey, sbyte* cryptoNonce, int width, int height, int framerate, sbyte* pipelineType, sbyte* startSessionDatetime, sbyte* communicationNamedPipe) {
+            return Construct (engine, installRegKey, regKeyCurrentUser, subFolderAppDataPath, cryptoKey, cryptoNonce, pipelineType, startSessionDatetime, communicationNamedPipe);
         }
 
         /// <summary>
         /// The screen index picks the Windows engine's captured screen: kept out here.
         /// </summary>
-        public static Gstreamer.GStreamerEx* ez (Gstreamer.GStreamerEx* engine, sbyte* installRegKey, bool regKeyCurrentUser, sbyte* subFolderAppDataPath, sbyte* cryptoKey, sbyte* cryptoNonce, int width, int height, int framerate, sbyte* pipelineType, sbyte* startSessionDatetime, sbyte* communicationNamedPipe, int screenIndex) {
-            return ez (engine, installRegKey, regKeyCurrentUser, subFolderAppDataPath, cryptoKey, cryptoNonce, pipelineType, startSessionDatetime, communicationNamedPipe);
+        public static Gstreamer.GStreamerEx* Construct (Gstreamer.GStreamerEx* engine, sbyte* installRegKey, bool regKeyCurrentUser, sbyte* subFolderAppDataPath, sbyte* cryptoKey, sbyte* cryptoNonce, int width, int height, int framerate, sbyte* pipelineType, sbyte* startSessionDatetime, sbyte* communicationNamedPipe, int screenIndex) {
+            return Construct (engine, installRegKey, regKeyCurrentUser, subFolderAppDataPath, cryptoKey, cryptoNonce, pipelineType, startSessionDatetime, communicationNamedPipe);
         }
 
-        public static void ey (Gstreamer.GStreamerEx* engine) {
+        public static void Destruct (Gstreamer.GStreamerEx* engine) {
             if (engine->pipeline != IntPtr.Zero) {
                 gst_element_set_state (engine->pipeline, StateNull);
                 gst_object_unref (engine->pipeline);
@@ -117,12 +117,12 @@ namespace GstreamerNET {
             }
         }
 
-        public static bool ex (Gstreamer.GStreamerEx* engine, sbyte* pipelineString) {
-            return ex (engine, pipelineString, 0u);
+        public static bool SetupPipeline (Gstreamer.GStreamerEx* engine, sbyte* pipelineString) {
+            return SetupPipeline (engine, pipelineString, 0u);
         }
 
-        public static bool ex (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId) {
-            ey (engine);
+        public static bool SetupPipeline (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId) {
+            Destruct (engine);
             engine->pipeline = Parse (pipelineString, windowId);
             return engine->pipeline != IntPtr.Zero;
         }
@@ -130,15 +130,15 @@ namespace GstreamerNET {
         /// <summary>
         /// The camera is a device this machine lacks: its name is kept out.
         /// </summary>
-        public static bool ex (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId, sbyte* cameraName) {
-            return ex (engine, pipelineString, windowId);
+        public static bool SetupPipeline (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId, sbyte* cameraName) {
+            return SetupPipeline (engine, pipelineString, windowId);
         }
 
         /// <summary>
         /// The pipeline follows the hub's network clock on that port, with that base time.
         /// </summary>
-        public static bool ex (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId, ulong port, ulong basetime, sbyte* hubIP) {
-            if (!ex (engine, pipelineString, windowId)) {
+        public static bool SetupPipeline (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId, ulong port, ulong basetime, sbyte* hubIP) {
+            if (!SetupPipeline (engine, pipelineString, windowId)) {
                 return false;
             }
             IntPtr clock = gst_net_client_clock_new ("hub", hubIP, (int)port, basetime);
@@ -152,18 +152,18 @@ namespace GstreamerNET {
         /// <summary>
         /// The camera is a device this machine lacks: its name is kept out.
         /// </summary>
-        public static bool ex (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId, sbyte* cameraName, ulong port, ulong basetime, sbyte* hubIP) {
-            return ex (engine, pipelineString, windowId, port, basetime, hubIP);
+        public static bool SetupPipeline (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId, sbyte* cameraName, ulong port, ulong basetime, sbyte* hubIP) {
+            return SetupPipeline (engine, pipelineString, windowId, port, basetime, hubIP);
         }
 
-        public static bool ew (Gstreamer.GStreamerEx* engine, sbyte* pipelineString) {
-            return ew (engine, pipelineString, 0u);
+        public static bool TestPipeline (Gstreamer.GStreamerEx* engine, sbyte* pipelineString) {
+            return TestPipeline (engine, pipelineString, 0u);
         }
 
         /// <summary>
         /// Brings a separate pipeline to PAUSED and releases it; the current one is untouched.
         /// </summary>
-        public static bool ew (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId) {
+        public static bool TestPipeline (Gstreamer.GStreamerEx* engine, sbyte* pipelineString, uint windowId) {
             IntPtr pipeline = Parse (pipelineString, windowId);
             if (pipeline == IntPtr.Zero) {
                 return false;
@@ -179,66 +179,66 @@ namespace GstreamerNET {
             return paused;
         }
 
-        public static void ev (Gstreamer.GStreamerEx* engine) {
+        public static void LaunchPipeline (Gstreamer.GStreamerEx* engine) {
             SetState (engine, StatePlaying);
         }
 
-        public static void eu (Gstreamer.GStreamerEx* engine) {
+        public static void StopPipeline (Gstreamer.GStreamerEx* engine) {
             SetState (engine, StateNull);
         }
 
-        public static bool et (Gstreamer.GStreamerEx* engine, bool isPresentationPipeline) {
+        public static bool PlayPipeline (Gstreamer.GStreamerEx* engine, bool isPresentationPipeline) {
             return SetState (engine, StatePlaying);
         }
 
-        public static bool et (Gstreamer.GStreamerEx* engine, sbyte* filename, int logoLocationX, int logoLocationY, sbyte* presenterNameText, int textDeltaX, int textDeltaY) {
+        public static bool PlayPipeline (Gstreamer.GStreamerEx* engine, sbyte* filename, int logoLocationX, int logoLocationY, sbyte* presenterNameText, int textDeltaX, int textDeltaY) {
             SetLogoAndPresenter (engine, filename, logoLocationX, logoLocationY, presenterNameText, textDeltaX, textDeltaY);
             return SetState (engine, StatePlaying);
         }
 
-        public static bool es (Gstreamer.GStreamerEx* engine, bool isPresentationPipeline, bool isPausingToRestartEncoder) {
+        public static bool PausePipeline (Gstreamer.GStreamerEx* engine, bool isPresentationPipeline, bool isPausingToRestartEncoder) {
             return SetState (engine, StatePaused);
         }
 
-        public static bool es (Gstreamer.GStreamerEx* engine, sbyte* filename, int logoLocationX, int logoLocationY, sbyte* presenterNameText, int textDeltaX, int textDeltaY) {
+        public static bool PausePipeline (Gstreamer.GStreamerEx* engine, sbyte* filename, int logoLocationX, int logoLocationY, sbyte* presenterNameText, int textDeltaX, int textDeltaY) {
             SetLogoAndPresenter (engine, filename, logoLocationX, logoLocationY, presenterNameText, textDeltaX, textDeltaY);
             return SetState (engine, StatePaused);
         }
 
-        public static void er (Gstreamer.GStreamerEx* engine, int x, int y) {
+        public static void SetPointerPosition (Gstreamer.GStreamerEx* engine, int x, int y) {
             Set (engine, "pointer", "offset-x", Number (x), "offset-y", Number (y));
         }
 
-        public static void eq (Gstreamer.GStreamerEx* engine, sbyte* filename, int width, int height) {
+        public static void SetPointerOverlay (Gstreamer.GStreamerEx* engine, sbyte* filename, int width, int height) {
             Set (engine, "pointer", "location", Text (filename), "overlay-width", Number (width), "overlay-height", Number (height));
         }
 
-        public static void ep (Gstreamer.GStreamerEx* engine, sbyte* logoFilename, int logoLocationX, int logoLocationY, sbyte* presenterNameText, int textDeltaX, int textDeltaY, sbyte* textBackgroundFilename) {
+        public static void SetOSDInfoOverlay (Gstreamer.GStreamerEx* engine, sbyte* logoFilename, int logoLocationX, int logoLocationY, sbyte* presenterNameText, int textDeltaX, int textDeltaY, sbyte* textBackgroundFilename) {
             SetLogoAndPresenter (engine, logoFilename, logoLocationX, logoLocationY, presenterNameText, textDeltaX, textDeltaY);
             Set (engine, "textbackground", "location", Text (textBackgroundFilename));
         }
 
-        public static void eo (Gstreamer.GStreamerEx* engine, int seconds) {
+        public static void SetWatchdogTimeout (Gstreamer.GStreamerEx* engine, int seconds) {
             Set (engine, "watchdog", "timeout", Number (seconds * 1000));
         }
 
         /// <summary>
         /// The display drivers are devices this machine lacks: no user is kept.
         /// </summary>
-        public static void en (Gstreamer.GStreamerEx* engine, sbyte* driverNamedPipe, bool isKernelDriver) {
+        public static void AddDriverUser (Gstreamer.GStreamerEx* engine, sbyte* driverNamedPipe, bool isKernelDriver) {
         }
 
         /// <summary>
         /// The display drivers are devices this machine lacks: no user is kept.
         /// </summary>
-        public static void em (Gstreamer.GStreamerEx* engine, sbyte* driverNamedPipe) {
+        public static void RemoveDriverUser (Gstreamer.GStreamerEx* engine, sbyte* driverNamedPipe) {
         }
 
-        public static void el (Gstreamer.GStreamerEx* engine, sbyte* filename) {
+        public static void SetUndockOverlay (Gstreamer.GStreamerEx* engine, sbyte* filename) {
             Set (engine, "undock", "location", Text (filename));
         }
 
-        public static bool ek (Gstreamer.GStreamerEx* engine, int appsrcIdentifier, int channels, int samplesPerSec, int bitsPerSample) {
+        public static bool SetAudioCaps (Gstreamer.GStreamerEx* engine, int appsrcIdentifier, int channels, int samplesPerSec, int bitsPerSample) {
             IntPtr appsrc = AudioSource (engine, appsrcIdentifier, channels, samplesPerSec, bitsPerSample);
             if (appsrc == IntPtr.Zero) {
                 return false;
@@ -250,7 +250,7 @@ namespace GstreamerNET {
         /// <summary>
         /// The delay serves the Windows engine's capture timing: kept out here.
         /// </summary>
-        public static bool ej (Gstreamer.GStreamerEx* engine, byte* buffer, int lenght, int appsrcIdentifier, int delay, int channels, int samplesPerSec, int bitsPerSample) {
+        public static bool PushAudioBuffer (Gstreamer.GStreamerEx* engine, byte* buffer, int lenght, int appsrcIdentifier, int delay, int channels, int samplesPerSec, int bitsPerSample) {
             IntPtr appsrc = AudioSource (engine, appsrcIdentifier, channels, samplesPerSec, bitsPerSample);
             if (appsrc == IntPtr.Zero) {
                 return false;
@@ -263,7 +263,7 @@ namespace GstreamerNET {
         /// <summary>
         /// The times come in 100 ns units.
         /// </summary>
-        public static void eg (Gstreamer.GStreamerEx* engine, byte* buffer, int bufferSize, long hnsBufferTime, long hnsBufferDuration, bool keyFrame, int maxQueuedBytes) {
+        public static void PushH264Buffer (Gstreamer.GStreamerEx* engine, byte* buffer, int bufferSize, long hnsBufferTime, long hnsBufferDuration, bool keyFrame, int maxQueuedBytes) {
             IntPtr appsrc = Element (engine, "h264");
             if (appsrc == IntPtr.Zero) {
                 return;
@@ -281,7 +281,7 @@ namespace GstreamerNET {
             gst_object_unref (appsrc);
         }
 
-        public static void eh (Gstreamer.GStreamerEx* engine) {
+        public static void ExposeSink (Gstreamer.GStreamerEx* engine) {
             if (engine->pipeline == IntPtr.Zero) {
                 return;
             }
@@ -292,11 +292,11 @@ namespace GstreamerNET {
             }
         }
 
-        public static void ef (Gstreamer.GStreamerEx* engine, int volume) {
+        public static void SetSpeakersVolume (Gstreamer.GStreamerEx* engine, int volume) {
             Set (engine, "speakers", "volume", (volume / 100.0).ToString (CultureInfo.InvariantCulture));
         }
 
-        public static void ee (Gstreamer.GStreamerEx* engine, int volume) {
+        public static void SetMicrophoneVolume (Gstreamer.GStreamerEx* engine, int volume) {
             Set (engine, "microphone", "volume", (volume / 100.0).ToString (CultureInfo.InvariantCulture));
         }
 
