@@ -1,6 +1,6 @@
 // Stand-in for the engine's native half (Gstreamer.GStreamerEx and the NativeEngine functions
-// that GStreamerNET calls), which can't be had here. It is compiled into GstreamerNET.dll and hands the
-// pipeline work on to Debian's GStreamer 1.0. The Windows engine's screen capture, logs,
+// that GStreamerNET calls), which can't be had here. It is compiled into GstreamerNET.dll and
+// hands the pipeline work on to Debian's GStreamer 1.0. The Windows engine's screen capture, logs,
 // encryption, camera and display drivers are not rebuilt: their settings are taken and kept out,
 // as each member says.
 using System;
